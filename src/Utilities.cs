@@ -184,7 +184,7 @@ namespace FenteRio
            
             System.Drawing.Imaging.BitmapData data1 = original.LockBits(new Rectangle(0, 0, original.Width, original.Height), ImageLockMode.ReadOnly, original.PixelFormat);
             System.Drawing.Imaging.BitmapData data2 = newBitmap.LockBits(new Rectangle(0, 0, nWidth, nHeight),
-                   ImageLockMode.WriteOnly, newBitmap.PixelFormat);
+                   ImageLockMode.ReadWrite, newBitmap.PixelFormat);
 
             unsafe
             {
