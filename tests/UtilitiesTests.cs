@@ -20,9 +20,9 @@ namespace FenteRio.Tests
             }
         }
 
-        static Bitmap OnePixel(PixelFormat format)
+        static Bitmap OnePixel()
         {
-            var bitmap = new Bitmap(1, 1, format);
+            var bitmap = new Bitmap(1, 1, PixelFormat.Format32bppArgb);
             bitmap.SetPixel(0, 0, Color.FromArgb(200, 100, 10));
             return bitmap;
         }
@@ -55,7 +55,7 @@ namespace FenteRio.Tests
         [Fact]
         public void MakeGrayscale_WeighsRedGreenBlue()
         {
-            using (var source = OnePixel(PixelFormat.Format32bppArgb))
+            using (var source = OnePixel())
             using (var gray = Utilities.MakeGrayscale(source))
             {
                 Assert.Equal(source.Size, gray.Size);
@@ -67,7 +67,7 @@ namespace FenteRio.Tests
         [WindowsGdiPlusFact]
         public void MakeGrayscale16bpp_WritesGrayToLowByte()
         {
-            using (var source = OnePixel(PixelFormat.Format32bppArgb))
+            using (var source = OnePixel())
             using (var gray = Utilities.MakeGrayscale16bpp(source, 1, 1))
             {
                 var data = gray.LockBits(new Rectangle(0, 0, 1, 1), ImageLockMode.ReadOnly, PixelFormat.Format16bppGrayScale);
@@ -77,25 +77,24 @@ namespace FenteRio.Tests
             }
         }
 
-        [Theory]
-        [InlineData(2, 2)]
-        [InlineData(1, 1)]
-        public void MakeColor24bppRGB_CopiesCropsOrPads(int width, int height)
+        [Fact]
+        public void MakeColor24bppRGB_CopiesCropsAndPads()
         {
             using (var source = new Bitmap(1, 2, PixelFormat.Format32bppArgb))
             {
                 source.SetPixel(0, 0, Color.FromArgb(200, 100, 10));
                 source.SetPixel(0, 1, Color.FromArgb(1, 2, 3));
-                using (var rgb = Utilities.MakeColor24bppRGB(source, width, height))
+                using (var padded = Utilities.MakeColor24bppRGB(source, 2, 2))
+                using (var cropped = Utilities.MakeColor24bppRGB(source, 1, 1))
                 {
-                    Assert.Equal(PixelFormat.Format24bppRgb, rgb.PixelFormat);
-                    Assert.Equal(new Size(width, height), rgb.Size);
-                    Assert.Equal(Color.FromArgb(200, 100, 10).ToArgb(), rgb.GetPixel(0, 0).ToArgb());
-                    if (width > 1)
-                    {
-                        Assert.Equal(Color.FromArgb(1, 2, 3).ToArgb(), rgb.GetPixel(0, 1).ToArgb());
-                        Assert.Equal(Color.Black.ToArgb(), rgb.GetPixel(1, 0).ToArgb());
-                    }
+                    Assert.Equal(PixelFormat.Format24bppRgb, padded.PixelFormat);
+                    Assert.Equal(PixelFormat.Format24bppRgb, cropped.PixelFormat);
+                    Assert.Equal(new Size(2, 2), padded.Size);
+                    Assert.Equal(new Size(1, 1), cropped.Size);
+                    Assert.Equal(Color.FromArgb(200, 100, 10).ToArgb(), padded.GetPixel(0, 0).ToArgb());
+                    Assert.Equal(Color.FromArgb(200, 100, 10).ToArgb(), cropped.GetPixel(0, 0).ToArgb());
+                    Assert.Equal(Color.FromArgb(1, 2, 3).ToArgb(), padded.GetPixel(0, 1).ToArgb());
+                    Assert.Equal(Color.Black.ToArgb(), padded.GetPixel(1, 0).ToArgb());
                 }
             }
         }
