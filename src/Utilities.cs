@@ -245,16 +245,22 @@ namespace FenteRio
 			return value.ToString("yyMMdd") + number;
 		}
 
+		// One Random serves every call: a new one per call is seeded from the clock, so calls made
+		// in quick succession would return the same digits.
+		private static readonly Random random = new Random();
+
 		public static string CreateRamdomString(int outputLength)
 		{
 			string charList = "1234567890";
 
 			StringBuilder result = new StringBuilder();
-			// A new Random is seeded from the clock on every call, so calls made in quick
-			// succession can return the same digits.
-			Random r = new Random();
-			while (0 < outputLength--)
-				result.Append(charList[r.Next(charList.Length)]);
+			// The first digit is drawn from 1-9 alone (charList ends with 0), as a UID component
+			// may not begin with a zero.
+			lock (random)
+			{
+				while (0 < outputLength--)
+					result.Append(charList[random.Next(result.Length == 0 ? charList.Length - 1 : charList.Length)]);
+			}
 
 			return result.ToString();
 		}

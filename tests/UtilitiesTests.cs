@@ -102,7 +102,11 @@ namespace FenteRio.Tests
         [Fact]
         public void GenerateInstanceUID_IsPrefixDateTimestampAndRandomDigits()
         {
-            Assert.Matches(new Regex(@"^1\.2\.3\.\d{8}\d{14}\.\d{4}$"), Utilities.GenerateInstanceUID("1.2.3."));
+            // A UID component may not begin with a zero; a hundred draws catch a first digit of 0.
+            for (int i = 0; i < 100; i++)
+            {
+                Assert.Matches(new Regex(@"^1\.2\.3\.\d{8}\d{14}\.[1-9]\d{3}$"), Utilities.GenerateInstanceUID("1.2.3."));
+            }
             Assert.Equal("24031503600000", Utilities.GetTimestampInDay(new DateTime(2024, 3, 15, 1, 0, 0, 0)));
         }
     }
