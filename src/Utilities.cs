@@ -19,13 +19,13 @@ namespace FenteRio
 				var result = string.Empty;
 				// An 8-character date is read as YYYYMMDD and written as DD/MM/YYYY followed by a
 				// space; any other length adds nothing.
-				if ((dicomDate != "" && dicomDate.Length == 8))
+				if (dicomDate != "" && dicomDate.Length == 8)
                 {
                     result += $"{dicomDate.Substring(6, 2)}/{dicomDate.Substring(4, 2)}/{dicomDate.Substring(0, 4)} ";
                 }
 				// Only the first six characters of the time, HHMMSS, are used; fractional seconds
 				// are dropped.
-				if ((dicomTime != "" && dicomTime.Length >= 6))
+				if (dicomTime != "" && dicomTime.Length >= 6)
                 {
                     result += $"{dicomTime.Substring(0, 2)}:{dicomTime.Substring(2, 2)}:{dicomTime.Substring(4, 2)}";
                 }
@@ -60,9 +60,6 @@ namespace FenteRio
             var y = 0;
             var m = 0;
             var d = 0;
-            var h = 0;
-            var min = 0;
-            var s = 0;
 
             if (!(int.TryParse(year, out y) && int.TryParse(month, out m) && int.TryParse(day, out d)))
             {
@@ -71,8 +68,7 @@ namespace FenteRio
 
             try
             {
-                var dt = new DateTime(y, m, d, h, min, s);
-                return dt;
+                return new DateTime(y, m, d);
             }
             catch (Exception)
             {
@@ -146,8 +142,8 @@ namespace FenteRio
                 int minh = Math.Min(original.Height, nHeight);
                 for (int y = 0; y < minh; y++)
                 {
-                    byte* pSrc = (byte*)((IntPtr)data1.Scan0 + y * data1.Stride);
-                    byte* pDst = (byte*)((IntPtr)data2.Scan0 + y * data2.Stride);
+                    byte* pSrc = (byte*)(data1.Scan0 + y * data1.Stride);
+                    byte* pDst = (byte*)(data2.Scan0 + y * data2.Stride);
                     int offs = 0;
                     for (int x = 0; x < minw; x++)
                     {
@@ -182,8 +178,8 @@ namespace FenteRio
             //create a blank bitmap the same size as original
             Bitmap newBitmap = new Bitmap(nWidth, nHeight, PixelFormat.Format24bppRgb);
            
-            System.Drawing.Imaging.BitmapData data1 = original.LockBits(new Rectangle(0, 0, original.Width, original.Height), ImageLockMode.ReadOnly, original.PixelFormat);
-            System.Drawing.Imaging.BitmapData data2 = newBitmap.LockBits(new Rectangle(0, 0, nWidth, nHeight),
+            BitmapData data1 = original.LockBits(new Rectangle(0, 0, original.Width, original.Height), ImageLockMode.ReadOnly, original.PixelFormat);
+            BitmapData data2 = newBitmap.LockBits(new Rectangle(0, 0, nWidth, nHeight),
                    ImageLockMode.ReadWrite, newBitmap.PixelFormat);
 
             unsafe
@@ -192,8 +188,8 @@ namespace FenteRio
                 int minh = Math.Min(original.Height, nHeight);
                 for (int y = 0; y < minh; y++)
                 {
-                    byte* pSrc = (byte*)((IntPtr)data1.Scan0 + y * data1.Stride);
-                    byte* pDst = (byte*)((IntPtr)data2.Scan0 + y * data2.Stride);
+                    byte* pSrc = (byte*)(data1.Scan0 + y * data1.Stride);
+                    byte* pDst = (byte*)(data2.Scan0 + y * data2.Stride);
                     int offs1 = 0, offs2 = 0;
                     for (int x = 0; x < minw; x++)
                     {
@@ -221,8 +217,7 @@ namespace FenteRio
 
 			// Uniqueness rests on the millisecond timestamp plus four random digits; two calls in
 			// the same millisecond can still collide.
-			var result = prefix + now.ToString("yyyyMMdd") + GetTimestampInDay(now) + "." + CreateRamdomString(4);
-			return result;
+			return prefix + now.ToString("yyyyMMdd") + GetTimestampInDay(now) + "." + CreateRamdomString(4);
 		}
 
 		public static string GetTimestampInDay(DateTime value)
