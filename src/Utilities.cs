@@ -222,12 +222,12 @@ namespace FenteRio
 
 		public static string GetTimestampInDay(DateTime value)
 		{
-			var everySecond = 1000;
+			var millisecondsPerSecond = 1000;
 
 			// Milliseconds since midnight fit in eight digits: the maximum 23:59:59.999 gives
 			// 86,399,999.
 			var sec = (value.Hour * 60 + value.Minute) * 60 + value.Second;
-			var millisec = sec * everySecond + value.Millisecond;
+			var millisec = sec * millisecondsPerSecond + value.Millisecond;
 
 			var number = millisec.ToString();
 			// Left-pads to exactly eight digits, so 01:00:00.000 (3,600,000 ms) becomes
